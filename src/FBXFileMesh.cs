@@ -69,13 +69,13 @@ public class FBXFileMesh
     private static extern int FBXFileMesh_GetVerticeCount ( System.IntPtr mesh ) ;
 
     [ DllImport( "FBXSDKMacOSLibrary" ) ]
-    private static extern int FBXFileMesh_GetVerticeX ( System.IntPtr mesh, int index ) ;
+    private static extern float FBXFileMesh_GetVerticeX ( System.IntPtr mesh, int index ) ;
 
     [ DllImport( "FBXSDKMacOSLibrary" ) ]
-    private static extern int FBXFileMesh_GetVerticeY ( System.IntPtr mesh, int index ) ;
+    private static extern float FBXFileMesh_GetVerticeY ( System.IntPtr mesh, int index ) ;
 
     [ DllImport( "FBXSDKMacOSLibrary" ) ]
-    private static extern int FBXFileMesh_GetVerticeZ ( System.IntPtr mesh, int index ) ;
+    private static extern float FBXFileMesh_GetVerticeZ ( System.IntPtr mesh, int index ) ;
 
     [ DllImport( "FBXSDKMacOSLibrary" ) ]
     private static extern IntPtr FBXFileMesh_GetName ( System.IntPtr mesh ) ;
@@ -346,8 +346,6 @@ public class FBXFileMesh
 
         for ( int verticeIndex = 0; verticeIndex < verticeCount; ++verticeIndex )
         {
-            // The vertex coordinate imports return int, so each component reaches the Vector3 as a
-            // whole number.
             vertices.Add( new Vector3( FBXFileMesh_GetVerticeX( mFBXMesh, verticeIndex ), FBXFileMesh_GetVerticeY( mFBXMesh, verticeIndex ), FBXFileMesh_GetVerticeZ( mFBXMesh, verticeIndex ) ) ) ;
         }
     }
