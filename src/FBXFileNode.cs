@@ -207,8 +207,7 @@ public class FBXFileNode
     /// <returns>String with current node ierarchy.</returns>
     public string getPlatformIerarchy ( int index )
     {
-        // Zero is passed instead of index, so the returned text does not depend on the argument.
-        IntPtr pntr = FBXFileNode_GetIerarchy( mNode, 0 ) ;
+        IntPtr pntr = FBXFileNode_GetIerarchy( mNode, index ) ;
 
         string ierarchy = Marshal.PtrToStringAnsi( pntr ) ;
 
