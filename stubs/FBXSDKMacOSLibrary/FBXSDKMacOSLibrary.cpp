@@ -4,9 +4,12 @@
 #include <assimp/cimport.h>
 #include <assimp/postprocess.h>
 #include <assimp/scene.h>
+#include <algorithm>
 #include <cstdio>
+#include <fstream>
 #include <map>
 #include <set>
+#include <sstream>
 #include <string>
 #include <vector>
 
@@ -94,6 +97,54 @@ namespace
         return color ;
     }
 
+    /// The text of a node's subtree: its name after index tabs, then each child at index + 1.
+    std::string hierarchy ( const aiNode* node, int index )
+    {
+        std::string text ;
+        for ( int tab = 0; tab < index; ++tab ) {
+            text += '\t' ;
+        }
+        text += std::string( node->mName.C_Str( ) ) + "\n" ;
+        for ( unsigned child = 0; child < node->mNumChildren; ++child ) {
+            text += hierarchy( node->mChildren[ child ], index + 1 ) ;
+        }
+        return text ;
+    }
+
+    /// The 16 numbers of a matrix, row by row, separated by spaces.
+    const char* matrixText ( const aiMatrix4x4& matrix )
+    {
+        std::ostringstream text ;
+        for ( int element = 0; element < 16; ++element ) {
+            text << ( element ? " " : "" ) << matrix[ element / 4 ][ element % 4 ] ;
+        }
+        return keep( text.str( ) ) ;
+    }
+
+    const aiNode* nodeOfMesh ( const aiNode* node, unsigned meshIndex )
+    {
+        for ( unsigned index = 0; index < node->mNumMeshes; ++index ) {
+            if ( node->mMeshes[ index ] == meshIndex ) {
+                return node ;
+            }
+        }
+        for ( unsigned child = 0; child < node->mNumChildren; ++child ) {
+            if ( const aiNode* found = nodeOfMesh( node->mChildren[ child ], meshIndex ) ) {
+                return found ;
+            }
+        }
+        return nullptr ;
+    }
+
+    /// Where a mesh is published, and the start index of the next mesh after it.
+    struct Publishing
+    {
+        std::string fileName, outDir ;
+        unsigned lastSurfaceIndex = 0 ;
+    } ;
+
+    std::map<const aiMesh*, Publishing> publishing ;
+
     const aiVector3D& positionAt ( const aiMesh* mesh, int index )
     {
         return mesh->mVertices[ faceIndices( mesh )[ index ] ] ;
@@ -155,6 +206,16 @@ extern "C"
         return scene && node->mNumMeshes ? scene->mMeshes[ node->mMeshes[ 0 ] ] : nullptr ;
     }
 
+    const char* FBXFileNode_GetIerarchy ( const aiNode* node, int index ) { return keep( hierarchy( node, index ) ) ; }
+
+    void FBXFileNode_PrintIerarchy ( const aiNode* node )
+    {
+        std::fputs( hierarchy( node, 0 ).c_str( ), stdout ) ;
+        std::fflush( stdout ) ;
+    }
+
+    const char* FBXFileNode_GetNodeTransform ( const aiNode* node ) { return matrixText( node->mTransformation ) ; }
+
     // mesh
     const char* FBXFileMesh_GetName ( const aiMesh* mesh ) { return mesh->mName.C_Str( ) ; }
 
@@ -209,6 +270,54 @@ extern "C"
     float FBXFileMesh_GetColorR ( const aiMesh* mesh ) { return diffuse( mesh ).r ; }
     float FBXFileMesh_GetColorG ( const aiMesh* mesh ) { return diffuse( mesh ).g ; }
     float FBXFileMesh_GetColorB ( const aiMesh* mesh ) { return diffuse( mesh ).b ; }
+
+    // publishing: each vertex as its position, then its normal and its first UV when the mesh has
+    // them, all floats; then each face index plus the start index, as a 32-bit unsigned integer
+    void FBXFileMesh_SetPublishPaths ( const aiMesh* mesh, const char* fileName, const char* outDir )
+    {
+        publishing[ mesh ].fileName = fileName ;
+        publishing[ mesh ].outDir = outDir ;
+    }
+
+    void FBXFileMesh_Publish ( const aiMesh* mesh, unsigned long long startIndex )
+    {
+        Publishing& paths = publishing[ mesh ] ;
+        std::ofstream file( paths.outDir + "/" + paths.fileName, std::ios::binary ) ;
+        for ( unsigned vertex = 0; vertex < mesh->mNumVertices; ++vertex ) {
+            file.write( ( const char* )&mesh->mVertices[ vertex ], 3 * sizeof( float ) ) ;
+            if ( mesh->HasNormals( ) ) {
+                file.write( ( const char* )&mesh->mNormals[ vertex ], 3 * sizeof( float ) ) ;
+            }
+            if ( mesh->HasTextureCoords( 0 ) ) {
+                file.write( ( const char* )&mesh->mTextureCoords[ 0 ][ vertex ], 2 * sizeof( float ) ) ;
+            }
+        }
+        for ( unsigned index : faceIndices( mesh ) ) {
+            uint32_t surfaceIndex = index + startIndex ;
+            file.write( ( const char* )&surfaceIndex, sizeof( surfaceIndex ) ) ;
+        }
+        paths.lastSurfaceIndex = startIndex + mesh->mNumVertices ;
+    }
+
+    unsigned FBXFileMesh_GetLastSurfaceIndex ( const aiMesh* mesh ) { return publishing[ mesh ].lastSurfaceIndex ; }
+
+    unsigned FBXFileMesh_GetSizePerVertex ( const aiMesh* mesh ) { return 12 + ( mesh->HasNormals( ) ? 12 : 0 ) + ( mesh->HasTextureCoords( 0 ) ? 8 : 0 ) ; }
+
+    const char* FBXFileMesh_GetInputs ( const aiMesh* mesh ) { return keep( std::string( "position" ) + ( mesh->HasNormals( ) ? " normal" : "" ) + ( mesh->HasTextureCoords( 0 ) ? " uv" : "" ) ) ; }
+
+    const char* FBXFileMesh_GetFormats ( const aiMesh* mesh ) { return keep( std::string( "float3" ) + ( mesh->HasNormals( ) ? " float3" : "" ) + ( mesh->HasTextureCoords( 0 ) ? " float2" : "" ) ) ; }
+
+    /// The global transform of the node that holds the mesh.
+    const char* FBXFileMesh_GetTransform ( const aiMesh* mesh )
+    {
+        aiMatrix4x4 global ;
+        const aiScene* scene = sceneOfMesh( mesh ) ;
+        unsigned meshIndex = std::find( scene->mMeshes, scene->mMeshes + scene->mNumMeshes, mesh ) - scene->mMeshes ;
+        for ( const aiNode* node = nodeOfMesh( scene->mRootNode, meshIndex ); node; node = node->mParent ) {
+            global = node->mTransformation * global ;
+        }
+        return matrixText( global ) ;
+    }
 
     // control point and material
     double FBXFileControlPoint_GetPositionX ( const aiVector3D* point ) { return point->x ; }
