@@ -1,4 +1,5 @@
 using System ;
+using System.Globalization ;
 using System.IO ;
 using System.Linq ;
 using System.Runtime.InteropServices ;
@@ -123,5 +124,54 @@ public class FBXFileTests
         Assert.Equal( string.Empty, triangle.materials[ 0 ].textureFileName ) ;
         Assert.Equal( new Color( 0.8f, 0.8f, 0.8f ), triangle.color ) ;
         Assert.False( triangle.useColor ) ;
+    }
+
+    [ Fact ]
+    public void libraryHierarchyIsTextAndLog ( )
+    {
+        Assert.Equal( "RootNode\n\tParent\n\t\tChild\n\tOther\n", scene.rootNode.getLibraryIerarchy( 0 ) ) ;
+        Assert.Equal( "\tParent\n\t\tChild\n", capture( ( ) => parent.printLibraryIerarchy( 1 ), false ) ) ;
+    }
+
+    [ Fact ]
+    public void platformHierarchyFollowsTheIndex ( )
+    {
+        Assert.Equal( "\tRootNode\n\t\tParent\n\t\t\tChild\n\t\tOther\n", scene.rootNode.getPlatformIerarchy( 1 ) ) ;
+    }
+
+    [ Fact ]
+    public void nodeTransformTagIsItsLocalMatrix ( )
+    {
+        Assert.Equal( "1 0 0 1 0 1 0 2 0 0 1 3 0 0 0 1", parent.getTransformTag( ) ) ;
+    }
+
+    [ Fact ]
+    public void meshesArePublishedInARow ( )
+    {
+        string outDir = Directory.CreateTempSubdirectory( ).FullName ;
+        quad.setPublishPaths( "quad.bin", outDir ) ;
+        quad.publish( 0 ) ;
+        triangle.setPublishPaths( "triangle.bin", outDir ) ;
+        triangle.publish( quad.getLastSurfaceIndex( ) ) ;
+
+        Assert.Equal( ( ulong )quad.vertices.Count, quad.getLastSurfaceIndex( ) ) ;
+        Assert.Equal( 4 * 32 + 6 * 4, new FileInfo( Path.Combine( outDir, "quad.bin" ) ).Length ) ;
+        byte[ ] file = File.ReadAllBytes( Path.Combine( outDir, "triangle.bin" ) ) ;
+        Assert.Equal( 3 * 12 + 3 * 4, file.Length ) ;
+        // The triangle's indices follow on from the quad's vertices.
+        Assert.Equal( triangle.indices.Select( index => index + 4 ), Enumerable.Range( 0, 3 ).Select( index => BitConverter.ToUInt32( file, 36 + 4 * index ) ) ) ;
+    }
+
+    [ Fact ]
+    public void meshDescribesItsLayout ( )
+    {
+        Assert.Equal( "32", quad.getSizePerVertex( ) ) ;
+        Assert.Equal( "position normal uv", quad.getInputs( ) ) ;
+        Assert.Equal( "float3 float3 float2", quad.getFormats( ) ) ;
+        Assert.Equal( "position", triangle.getInputs( ) ) ;
+        Assert.Equal( "12", triangle.getSizePerVertex( ) ) ;
+        // The global transform of Child: the parent's translation, then a quarter turn scaled by 2.
+        float[ ] transform = quad.getTransform( ).Split( ' ' ).Select( number => float.Parse( number, CultureInfo.InvariantCulture ) ).ToArray( ) ;
+        Assert.Equal( new[ ] { -2f, 1f, 2f, 3f }, new[ ] { transform[ 1 ], transform[ 3 ], transform[ 7 ], transform[ 11 ] } ) ;
     }
 }
