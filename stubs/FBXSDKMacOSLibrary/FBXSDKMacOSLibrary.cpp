@@ -4,7 +4,6 @@
 #include <assimp/cimport.h>
 #include <assimp/postprocess.h>
 #include <assimp/scene.h>
-#include <algorithm>
 #include <cstdio>
 #include <fstream>
 #include <map>
@@ -121,15 +120,15 @@ namespace
         return keep( text.str( ) ) ;
     }
 
-    const aiNode* nodeOfMesh ( const aiNode* node, unsigned meshIndex )
+    const aiNode* nodeOfMesh ( const aiScene* scene, const aiNode* node, const aiMesh* mesh )
     {
         for ( unsigned index = 0; index < node->mNumMeshes; ++index ) {
-            if ( node->mMeshes[ index ] == meshIndex ) {
+            if ( scene->mMeshes[ node->mMeshes[ index ] ] == mesh ) {
                 return node ;
             }
         }
         for ( unsigned child = 0; child < node->mNumChildren; ++child ) {
-            if ( const aiNode* found = nodeOfMesh( node->mChildren[ child ], meshIndex ) ) {
+            if ( const aiNode* found = nodeOfMesh( scene, node->mChildren[ child ], mesh ) ) {
                 return found ;
             }
         }
@@ -312,8 +311,7 @@ extern "C"
     {
         aiMatrix4x4 global ;
         const aiScene* scene = sceneOfMesh( mesh ) ;
-        unsigned meshIndex = std::find( scene->mMeshes, scene->mMeshes + scene->mNumMeshes, mesh ) - scene->mMeshes ;
-        for ( const aiNode* node = nodeOfMesh( scene->mRootNode, meshIndex ); node; node = node->mParent ) {
+        for ( const aiNode* node = nodeOfMesh( scene, scene->mRootNode, mesh ); node; node = node->mParent ) {
             global = node->mTransformation * global ;
         }
         return matrixText( global ) ;
