@@ -374,8 +374,7 @@ public class FBXFileMesh
 
         for ( int positionIndex = 0; positionIndex < positionsCount; ++positionIndex )
         {
-            Vector3 position = new Vector3( FBXFileMesh_GetPositionX( mFBXMesh, positionIndex ), FBXFileMesh_GetPositionY( mFBXMesh, positionIndex ), FBXFileMesh_GetPositionZ( mFBXMesh, positionIndex ) ) ;
-            positions.Add( position ) ;
+            positions.Add( new Vector3( FBXFileMesh_GetPositionX( mFBXMesh, positionIndex ), FBXFileMesh_GetPositionY( mFBXMesh, positionIndex ), FBXFileMesh_GetPositionZ( mFBXMesh, positionIndex ) ) ) ;
         }
     }
 

@@ -209,9 +209,7 @@ public class FBXFileNode
     {
         IntPtr pntr = FBXFileNode_GetIerarchy( mNode, index ) ;
 
-        string ierarchy = Marshal.PtrToStringAnsi( pntr ) ;
-
-        return ierarchy ;
+        return Marshal.PtrToStringAnsi( pntr ) ;
     }
 
     /// <summary>
